@@ -122,12 +122,18 @@ public abstract class PDF2HTML
     }
  
   /// <summary>
-  /// The finalizer closes the native document if the caller never did; because Close goes through
-  /// Verify, a non-zero result here throws on the finalizer thread.
+  /// The finalizer closes the native document if the caller never did; a failing close is ignored
+  /// here, since an exception on the finalizer thread would end the process.
   /// </summary>
   ~Document()
     {
-      Close();
+      try
+      {
+        Close();
+      }
+      catch (IXRORIO.Exception)
+      {
+      }
     }
 
     /// <summary>

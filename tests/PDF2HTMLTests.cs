@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 using ErrorCode = IXRORIO.Exception.ErrorCode;
 
@@ -92,6 +93,18 @@ public class PDF2HTMLTests
     IXRORIO.Exception e = Assert.Throws<IXRORIO.Exception>(() => document.Close());
     Assert.Equal(ErrorCode.ItemtNotFound, e.GetErrorCode());
     document.Close();
+
+    // A document left open and finalized after UnInitialize must not bring the process down.
+    OpenAndDrop();
+    PDF2HTML.UnInitialize();
+    GC.Collect();
+    GC.WaitForPendingFinalizers();
+  }
+
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  private static void OpenAndDrop()
+  {
+    new PDF2HTML.Document(pages);
   }
 
   [Fact]
